@@ -26,7 +26,7 @@ namespace Alpha_Report_Downloader
             timer.Interval = SetInterval();
             timer.Elapsed += new ElapsedEventHandler(this.Timer_Tick);
             timer.Enabled = true;
-            Process();
+            System.Threading.Tasks.Task.Run(() => Process());
         }
 
         private double SetInterval()
@@ -116,7 +116,7 @@ namespace Alpha_Report_Downloader
 
         private static bool IsExtensionValid(SftpItem item)
         {
-            return (item.Name.IndexOf("dat", StringComparison.OrdinalIgnoreCase) >= 0 || item.Name.IndexOf("hl7", StringComparison.OrdinalIgnoreCase) >= 0);
+            return item.IsFile && (item.Name.IndexOf("dat", StringComparison.OrdinalIgnoreCase) >= 0 || item.Name.IndexOf("hl7", StringComparison.OrdinalIgnoreCase) >= 0);
         }
 
         protected override void OnStop()

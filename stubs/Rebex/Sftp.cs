@@ -16,6 +16,8 @@ namespace Rebex.Net
     public class SftpItem
     {
         public string Name { get; set; }
+
+        public bool IsFile { get; set; }
     }
 
     public class SftpItemCollection : List<SftpItem>
@@ -53,7 +55,7 @@ namespace Rebex.Net
             var list = new SftpItemCollection();
             foreach (var file in client.ListDirectory(client.WorkingDirectory))
             {
-                list.Add(new SftpItem { Name = file.Name });
+                list.Add(new SftpItem { Name = file.Name, IsFile = file.IsRegularFile });
             }
             return list;
         }
