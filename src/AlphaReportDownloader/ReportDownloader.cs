@@ -34,7 +34,7 @@ namespace Alpha_Report_Downloader
             int minutes;
             if (Int32.TryParse(ConfigurationManager.AppSettings["Interval"], out minutes))
             {
-                return Convert.ToInt32(ConfigurationManager.AppSettings["Interval"]) * 60000;
+                return minutes * 60000;
             }
             else return 3600000;
         }
